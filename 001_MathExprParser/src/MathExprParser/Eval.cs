@@ -316,7 +316,7 @@ namespace MathExprParser
                         {
                             Operand test = (Operand)Tokens[Tokens.Count - 1];
                             
-                            if (ScanOperator(Formula[i]) == Operand.Subtrahieren)
+                            if (ScanOperator(Formula[i]) == Operand.Subtrahieren && test != Operand.CloseBracket)
                             {
                                 negative = true;
                             }

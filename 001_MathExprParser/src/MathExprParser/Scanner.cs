@@ -46,7 +46,7 @@ namespace MathExprParser
 
                             Operand test = (Operand)parsed[parsed.Count - 1];
 
-                            if (ScanOperator(input[i]) == Operand.Subtrahieren)
+                            if (ScanOperator(input[i]) == Operand.Subtrahieren && test != Operand.CloseBracket)
                             {
                                 negative = true;
                             }

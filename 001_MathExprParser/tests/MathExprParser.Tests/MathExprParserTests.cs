@@ -71,6 +71,20 @@ namespace MathExprParser.Tests
         }
     }
 
+    public class MinusTests
+    {
+        [Fact]
+        public void MinusAfterClosingBracketSubtracts()
+        {
+            Assert.Equal(0, Parser.Parse("(1+2)-3"));
+            Assert.Equal(4, Parser.Parse("(8)-(2)*2"));
+            Assert.Equal(3, Parser.Parse("-2+5"));
+            Assert.Equal(5, Parser.Parse("(3)--2"));
+            Assert.Equal(4m, new Eval("(x+1)-2", new[] { new Variable('x', 5) }).Resolve());
+            Assert.Equal(12m, new Eval("((x)-1)*3", new[] { new Variable('x', 5) }).Resolve());
+        }
+    }
+
     public class ErrorTests
     {
         private static readonly Variable[] X = { new Variable('x', 1) };
