@@ -42,7 +42,7 @@ namespace MathExprParser
             }
         }
 
-        public Variable[] Variables { get; private set; }
+        public Variable[] Variables { get; private set; } = new Variable[0];
 
         public bool IsScanned { get; private set; } = false;
 
@@ -120,49 +120,56 @@ namespace MathExprParser
                 Scan();
 
             SaveTokens();
-            for (int i = 0; i < Tokens.Count; i++)
+            try
             {
-                if (Tokens[i] is Operand)
+                for (int i = 0; i < Tokens.Count; i++)
                 {
-                    Operand temp = (Operand)Tokens[i];
-
-                    if (temp == Operand.OpenBracket)
+                    if (Tokens[i] is Operand)
                     {
-                        for (int e = 0; e < Tokens.Count; e++)
-                        {
-                            if (Tokens[e] is Operand)
-                            {
-                                temp = (Operand)Tokens[e];
-                                if (temp == Operand.OpenBracket) i = e;
+                        Operand temp = (Operand)Tokens[i];
 
-                                if (temp == Operand.CloseBracket)
+                        if (temp == Operand.OpenBracket)
+                        {
+                            for (int e = 0; e < Tokens.Count; e++)
+                            {
+                                if (Tokens[e] is Operand)
                                 {
-                                    try
+                                    temp = (Operand)Tokens[e];
+                                    if (temp == Operand.OpenBracket) i = e;
+
+                                    if (temp == Operand.CloseBracket)
                                     {
-                                        Tokens[i] = ResolveExpression(Tokens.GetRange(i + 1, e - (i + 1)));
-                                        Tokens.RemoveRange(i + 1, e - i);
+                                        try
+                                        {
+                                            Tokens[i] = ResolveExpression(Tokens.GetRange(i + 1, e - (i + 1)));
+                                            Tokens.RemoveRange(i + 1, e - i);
+                                        }
+                                        catch (IndexOutOfRangeException exc)
+                                        {
+                                            throw new BracketException("");
+                                        }
+                                        catch (ArgumentOutOfRangeException exc)
+                                        {
+                                            throw new BracketException("");
+                                        }
+                                        finally
+                                        {
+                                            i = -1;
+                                        }
+                                        break;
                                     }
-                                    catch (IndexOutOfRangeException exc)
-                                    {
-                                        throw new BracketException("");
-                                    }
-                                    catch (ArgumentOutOfRangeException exc)
-                                    {
-                                        throw new BracketException("");
-                                    }
-                                    finally
-                                    {
-                                        i = -1;
-                                    }
-                                    break;
                                 }
                             }
                         }
                     }
                 }
+                Result = ResolveExpression(Tokens);
             }
-            Result = ResolveExpression(Tokens);
-            LoadTokens();
+            finally
+            {
+                // Auch bei einem Fehler wird der gespeicherte Stand wiederhergestellt.
+                LoadTokens();
+            }
             return (decimal)Result;
         }
 
@@ -285,6 +292,8 @@ namespace MathExprParser
         public void Scan()
         {
             bool negative = false;
+            // Merkt sich für jede offene Klammer, ob ein Minus vor ihr steht.
+            var negativeBrackets = new Stack<bool>();
 
             if (IsScanned)
                 return;
@@ -301,7 +310,7 @@ namespace MathExprParser
                 {
                     if (negative)
                     {
-                        Tokens.Add(Double.Parse("-" + ScanNumber(ref i)));
+                        Tokens.Add(-ScanNumber(ref i));
                         negative = false;
                     }
                     else
@@ -310,6 +319,14 @@ namespace MathExprParser
                 // Angegebenes Zeichen ist ein Operator
                 else if (IsOperator(Formula[i]))
                 {
+                    // Ein Minus vor einer Klammer gilt für den ganzen Klammerwert: "-(a)" wird zu "(-1*(a))".
+                    if (ScanOperator(Formula[i]) == Operand.OpenBracket)
+                    {
+                        negativeBrackets.Push(negative);
+                        if (negative) Tokens.AddRange(new Object[] { Operand.OpenBracket, -1m, Operand.Multiplizieren });
+                        negative = false;
+                    }
+
                     if (Tokens.Count > 0)
                     {
                         if (Tokens[Tokens.Count-1] is Operand)
@@ -343,6 +360,9 @@ namespace MathExprParser
                             Tokens.Add(Operand.OpenBracket);
                         }
                     }
+
+                    if (ScanOperator(Formula[i]) == Operand.CloseBracket && negativeBrackets.Count > 0 && negativeBrackets.Pop())
+                        Tokens.Add(Operand.CloseBracket);
                 }
                 else if (IsVariable(Formula[i]))
                 {
@@ -358,7 +378,11 @@ namespace MathExprParser
                             Tokens.Add(Operand.Multiplizieren);
                         }
                     }
+                    // Ein Minus vor einer Variable: "-x" wird zu "(-1*x)".
+                    if (negative) Tokens.AddRange(new Object[] { Operand.OpenBracket, -1m, Operand.Multiplizieren });
                     Tokens.Add(ScanVariable(Formula[i]));
+                    if (negative) Tokens.Add(Operand.CloseBracket);
+                    negative = false;
                 }
                 // Angebenes Zeichen ist ein Buchstabe
                 else if (Char.IsLetter(Formula[i]))
@@ -366,12 +390,14 @@ namespace MathExprParser
                     // sucht nach "pi"
                     if ((Formula[i].Equals('p') || Formula[i].Equals('P')) && i + 1 < Formula.Length && (Formula[i + 1].Equals('i') || Formula[i + 1].Equals('I')))
                     {
-                        Tokens.Add(Math.PI);
+                        Tokens.Add(negative ? -Math.PI : Math.PI);
+                        negative = false;
                     }
                     // sucht nach "E"
                     if (Formula[i].Equals('E'))
                     {
-                        Tokens.Add(Math.E);
+                        Tokens.Add(negative ? -Math.E : Math.E);
+                        negative = false;
                     }
                 }
             }

@@ -20,6 +20,8 @@ namespace MathExprParser
             }
 
             bool negative = false;
+            // Merkt sich für jede offene Klammer, ob ein Minus vor ihr steht.
+            var negativeBrackets = new Stack<bool>();
 
             for (int i = 0; i < input.Length; i++)
             {
@@ -39,6 +41,14 @@ namespace MathExprParser
                 // Angegebenes Zeichen ist ein Operator
                 else if (IsOperator(input[i]))
                 {
+                    // Ein Minus vor einer Klammer gilt für den ganzen Klammerwert: "-(a)" wird zu "(-1*(a))".
+                    if (ScanOperator(input[i]) == Operand.OpenBracket)
+                    {
+                        negativeBrackets.Push(negative);
+                        if (negative) parsed.AddRange(new Object[] { Operand.OpenBracket, -1.0, Operand.Multiplizieren });
+                        negative = false;
+                    }
+
                     if (parsed.Count > 0)
                     {
                         if (parsed[parsed.Count - 1] is Operand)
@@ -73,6 +83,9 @@ namespace MathExprParser
                             parsed.Add(Operand.OpenBracket);
                         }
                     }
+
+                    if (ScanOperator(input[i]) == Operand.CloseBracket && negativeBrackets.Count > 0 && negativeBrackets.Pop())
+                        parsed.Add(Operand.CloseBracket);
                 }
             }
 

@@ -33,6 +33,7 @@ namespace MathExprParser.Tests
             Assert.True(eval.IsResolved);
             Assert.Equal(3.5m, eval.Result);
             Assert.Equal(6.283185307179586m, WithX("pi*2", 0).Resolve());
+            Assert.Equal(-0.00001m, WithX("x*-0.00001", 1).Resolve());
         }
 
         [Fact]
@@ -46,6 +47,10 @@ namespace MathExprParser.Tests
 
             eval.Formula = "x*x";
             Assert.Equal(100m, eval.Resolve());
+
+            var empty = new Eval();
+            empty.Formula = "1 + 2";
+            Assert.Equal(3m, empty.Resolve());
         }
 
         [Fact]
@@ -82,6 +87,17 @@ namespace MathExprParser.Tests
             Assert.Equal(4m, new Eval("(x+1)-2", new[] { new Variable('x', 5) }).Resolve());
             Assert.Equal(12m, new Eval("((x)-1)*3", new[] { new Variable('x', 5) }).Resolve());
         }
+
+        [Fact]
+        public void MinusBeforeBracketVariableOrConstantNegatesWholeTerm()
+        {
+            Assert.Equal(-5, Parser.Parse("-(2+3)"));
+            Assert.Equal(-4, Parser.Parse("8/-(1+1)"));
+            var x = new[] { new Variable('x', 2) };
+            Assert.Equal(-6m, new Eval("-(x+1)*2", x).Resolve());
+            Assert.Equal(0.25m, new Eval("2^-x", x).Resolve());
+            Assert.Equal(0m, new Eval("-pi+pi", x).Resolve());
+        }
     }
 
     public class ErrorTests
@@ -108,6 +124,11 @@ namespace MathExprParser.Tests
         public void DivisionByZeroThrowsInEvalOnly()
         {
             Assert.Throws<DivideByZeroException>(() => new Eval("x/0", X).Resolve());
+
+            var eval = new Eval("1/x+1", new[] { new Variable('x', 0) });
+            Assert.Throws<DivideByZeroException>(() => eval.Resolve());
+            eval.ChangeVariableValue(0, 2);
+            Assert.Equal(1.5m, eval.Resolve());
             Assert.Equal(double.PositiveInfinity, Parser.Parse("1/0"));
         }
     }
