@@ -331,13 +331,13 @@ namespace MathExprParser
                     {
                         if (Tokens[Tokens.Count-1] is Operand)
                         {
-                            Operand test = (Operand)Tokens[Tokens.Count - 1];
+                            Operand lastOperand = (Operand)Tokens[Tokens.Count - 1];
                             
-                            if (ScanOperator(Formula[i]) == Operand.Subtrahieren && test != Operand.CloseBracket)
+                            if (ScanOperator(Formula[i]) == Operand.Subtrahieren && lastOperand != Operand.CloseBracket)
                             {
                                 negative = true;
                             }
-                            else if (ScanOperator(Formula[i]) == Operand.OpenBracket || test == Operand.CloseBracket)
+                            else if (ScanOperator(Formula[i]) == Operand.OpenBracket || lastOperand == Operand.CloseBracket)
                             {
                                 Tokens.Add(ScanOperator(Formula[i]));
                             }
@@ -370,8 +370,8 @@ namespace MathExprParser
                     {
                         if (Tokens[Tokens.Count - 1] is Operand)
                         {
-                            Operand lastoperand = (Operand)Tokens[Tokens.Count - 1];
-                            if(lastoperand == Operand.CloseBracket) Tokens.Add(Operand.Multiplizieren);
+                            Operand lastOperand = (Operand)Tokens[Tokens.Count - 1];
+                            if(lastOperand == Operand.CloseBracket) Tokens.Add(Operand.Multiplizieren);
                         }
                         else
                         {

@@ -54,13 +54,13 @@ namespace MathExprParser
                         if (parsed[parsed.Count - 1] is Operand)
                         {
 
-                            Operand test = (Operand)parsed[parsed.Count - 1];
+                            Operand lastOperand = (Operand)parsed[parsed.Count - 1];
 
-                            if (ScanOperator(input[i]) == Operand.Subtrahieren && test != Operand.CloseBracket)
+                            if (ScanOperator(input[i]) == Operand.Subtrahieren && lastOperand != Operand.CloseBracket)
                             {
                                 negative = true;
                             }
-                            else if (ScanOperator(input[i]) == Operand.OpenBracket || test == Operand.CloseBracket)
+                            else if (ScanOperator(input[i]) == Operand.OpenBracket || lastOperand == Operand.CloseBracket)
                             {
                                 parsed.Add(ScanOperator(input[i]));
                             }
