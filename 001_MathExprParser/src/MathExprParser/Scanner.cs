@@ -30,7 +30,7 @@ namespace MathExprParser
                 {
                     if (negative)
                     {
-                        parsed.Add(Double.Parse("-" + ScanNumber(input, ref i)));
+                        parsed.Add(-ScanNumber(input, ref i));
                         negative = false;
                     }
                     else
